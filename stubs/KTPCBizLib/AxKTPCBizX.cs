@@ -158,7 +158,7 @@ namespace AxKTPCBizLib
         public void LoginKickOut()
         {
             AxKTPCBizX holder;
-            if (_lastId == null || !_sessions.TryGetValue(_lastId, out holder))
+            if (!_sessions.TryGetValue(_lastId, out holder))
                 return;
             _sessions.Remove(_lastId);
             holder._account = null;
