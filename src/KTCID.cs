@@ -170,8 +170,7 @@ namespace VelteRel.Sol.Common.Device.CID
             public override string ToString()
             {
                 // {6} is the duration, placed right after the start time.
-                string str = "start={0} / ({6}), caller={1}, callee={2}, result={3}, direction={4}, id={5}";
-                return string.Format(str, callTime.ToString("yyyy-MM-dd HH:mm:ss"), caller, callee, result, direction, cidId, time);
+                return string.Format("start={0} / ({6}), caller={1}, callee={2}, result={3}, direction={4}, id={5}", callTime.ToString("yyyy-MM-dd HH:mm:ss"), caller, callee, result, direction, cidId, time);
             }
         }
 
