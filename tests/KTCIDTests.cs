@@ -36,7 +36,7 @@ namespace VelteRel.Sol.Common.Device.CID.Tests
             return cid;
         }
 
-        #region [Job] ......................................................................
+        #region [Test] Host calls ........................................................
         [Fact]
         public void OpenLogsIn()
         {
@@ -108,7 +108,7 @@ namespace VelteRel.Sol.Common.Device.CID.Tests
         }
         #endregion
 
-        #region [Branch] ...................................................................
+        #region [Test] Open's checks and answers ...........................................
         [Fact]
         public void OpenChecksItsParametersAndTheLine()
         {
